@@ -9,6 +9,7 @@ using System.Data.Linq.Mapping;
 using System.Data.Linq;
 using Brironix.ERPAnalyser.Schema;
 using System.Data;
+using ReportStyle = Brironix.ERPAnalyser.Probe.Reports.ReportStyle;
 
 namespace Brironix.ERPAnalyser.Probe.Scripts
 {
