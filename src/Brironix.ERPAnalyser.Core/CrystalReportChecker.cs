@@ -19,9 +19,10 @@ namespace Brironix.ERPAnalyser.Core
         {
             get
             {
+                string engine = Path.Combine(AppContext.BaseDirectory, "CrystalDecisions.CrystalReports.Engine.dll");
                 try
                 {
-                    return Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, "CrystalDecisions.CrystalReports.Engine.dll")) != null;
+                    return File.Exists(engine) && Assembly.LoadFrom(engine) != null;
                 }
                 catch (Exception)
                 {
