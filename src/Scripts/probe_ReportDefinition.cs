@@ -35,14 +35,14 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
             Dictionary<string, int> colDict = GetTableColumnMapping(tbl);
 
 
-            foreach (var originalRec in rows.Where(x => x.ItemArray[colDict["RptDefID"]].ToString() == rptDefId))
+            foreach (var originalRec in rows.Where(x => x.ItemArray[colDict["RptDefID"]].ToString() == (reverse ? duplicateOf : rptDefId)))
             {
                 var keyNames = "";
                 var keyValues = "";
 
                 var conditions = new List<Predicate<DataRow>>();
 
-                conditions.Add(new Predicate<DataRow>(x => (x.ItemArray[colDict["RptDefID"]].ToString() == duplicateOf)));
+                conditions.Add(new Predicate<DataRow>(x => (x.ItemArray[colDict["RptDefID"]].ToString() == (reverse ? rptDefId : duplicateOf))));
 
 
 
@@ -102,7 +102,7 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
 
 
                 }
-                else // No matching key found, or reverse comparison.
+                else if (!by.Any()) // No matching key found, in the other definition.
                 {
                     var change = new RptDefChange
                                         {

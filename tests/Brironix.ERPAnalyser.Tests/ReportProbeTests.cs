@@ -214,6 +214,32 @@ namespace Brironix.ERPAnalyser.Tests
             }
         }
 
+        [Fact]
+        public void ReportDataDefinitionChangesAgainstTheirBaseReachTheAnalysis()
+        {
+            using (var run = new ProbeRun())
+            {
+                string rows = "('{0}', 'InvcHead', 'Invoice header'), ('{0}', 'Customer', 'Customer'), ('{0}', 'InvcDtl', 'Invoice lines'), ";
+                ProbeRun.Sql("INSERT INTO RptDataDef (RptDefID, RptDescription, SystemRpt, DuplicateOf) VALUES ('ARForm', 'System AR', 1, ''),"
+                    + " ('ARCopy', 'AR copy', 0, 'ARForm'), ('ARCopy2', 'AR copy of copy', 0, 'ARCopy');"
+                    + " INSERT INTO RptTable (RptDefID, DataTableID, Description) VALUES " + string.Format(rows, "ARForm") + string.Format(rows, "ARCopy")
+                    + " ('ARCopy2', 'InvcHead', 'Changed header'), ('ARCopy2', 'Customer', 'Customer'), ('ARCopy2', 'Part', 'Part');"
+                    + " INSERT INTO Report VALUES ('ARForm', 'AR Invoice Form');"
+                    + " INSERT INTO ReportStyle (ReportID, StyleNum, RptTypeID, PrintProgram, RptDefID) VALUES"
+                    + " ('ARForm', 1, 'SSRS', 'reports/ARForm', 'ARCopy'), ('ARForm', 2, 'SSRS', 'reports/ARForm', 'ARCopy2');");
+
+                var definitions = run.Run().Custom.ReportDataDefs.ToDictionary(d => d.RptDefID);
+
+                Assert.Equal(new[] { "ARCopy", "ARCopy2" }, definitions.Keys.OrderBy(k => k));
+                Assert.Equal(new[] { "ARForm", "ARForm" }, new[] { definitions["ARCopy"].DuplicateBaseRptDefID, definitions["ARCopy2"].DuplicateBaseRptDefID });
+                Assert.Equal("AR copy of copy", definitions["ARCopy2"].Description);
+                Assert.Empty(definitions["ARCopy"].Changes);
+                Assert.Equal(new[] { "Update RptTable DataTableID=InvcHead Changed header/Invoice header", "Add RptTable DataTableID=Part /",
+                    "Delete RptTable DataTableID=InvcDtl /" }, definitions["ARCopy2"].Changes.Select(c => string.Format("{0} {1} {2} {3}/{4}",
+                    c.ChangeType, c.TableName, string.Join(",", c.Keys.Select(k => k.KeyName + "=" + k.KeyValue)), c.NewValue, c.OriginalValue)));
+            }
+        }
+
         private static string Md5(string content)
         {
             return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(content)));

@@ -67,6 +67,7 @@ namespace Brironix.ERPAnalyser.Probe
             }
             DoReportAnalysis(reportAnalysis, obj, reportServerURL);
             ProcessExternalReports(reportAnalysis, obj, reportServerURL);
+            AddReportDataDefChanges(reportAnalysis, obj);
         }
 
         #endregion Protected Methods
