@@ -32,8 +32,11 @@ namespace Brironix.ERPAnalyser.Tests
         public ProbeRun()
         {
             Directory.CreateDirectory(Path.Combine(Server, "Reports"));
-            Sql("DELETE FROM SysCompany; DELETE FROM Menu; DELETE FROM RptDataDef; DELETE FROM Report; DELETE FROM ReportStyle;"
-                + " DELETE FROM RptTable; DELETE FROM RptLiterals;");
+            foreach (string table in new[] { "SysCompany", "Menu", "RptDataDef", "Report", "ReportStyle", "RptCalcField", "RptExclude", "RptLinkTable",
+                "RptLinkField", "RptLiterals", "RptRelation", "RptRelationField", "RptRule", "RptRuleCond", "RptTable", "RptWhereItem" })
+            {
+                Sql("DELETE FROM " + table);
+            }
         }
 
         public string Server
