@@ -170,12 +170,12 @@ namespace Brironix.ERPAnalyser.Probe
                             return null;
                         this.Logger.DebugLogInformation(string.Format("reportFileName :{0}", reportFileName));
 
-                        if (reportFileName.StartsWith("\\\\"))
+                        if (reportFileName.StartsWith("\\\\") || reportFileName.IndexOf(":", StringComparison.Ordinal) == 1)
                         {
                             var prefix = reportFileName.IndexOf(":", StringComparison.Ordinal) == 1 ? "" : "UNC_";
                             reportFileName = string.Format("{0}{1}", prefix, reportFileName.Substring(2));
                         }
-                        var newPath = Path.Combine(_CrystalBackupDirectory, reportFileName.Replace("/", "\\"));
+                        var newPath = Path.Combine(_CrystalBackupDirectory, reportFileName.Replace("/", "\\").TrimStart('\\'));
                         var newPathDirectory = Path.GetDirectoryName(newPath);
                         this.Logger.DebugLogInformation(string.Format("newPath :{0}", newPath));
                         this.Logger.DebugLogInformation(string.Format("newPathDirectory :{0}", newPathDirectory));
