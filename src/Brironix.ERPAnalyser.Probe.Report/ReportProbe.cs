@@ -40,8 +40,8 @@ namespace Brironix.ERPAnalyser.Probe
 
         protected override void RunInternal(ReportAnalysis reportAnalysis)
         {
-            ReportData obj = Utils.RunProbeScript<ReportData>("Reports");
-            this.Logger.DebugLogInformation(string.Format("RunInternal.obj : {0}", JsonConvert.SerializeObject(obj, Formatting.Indented)));
+            ReportData reportData = Utils.RunProbeScript<ReportData>("Reports");
+            this.Logger.DebugLogInformation(string.Format("RunInternal.obj : {0}", JsonConvert.SerializeObject(reportData, Formatting.Indented)));
             _CrystalReportInstalled = CrystalReportChecker.IsInstalled;
             if (!_CrystalReportInstalled)
             {                
@@ -65,23 +65,23 @@ namespace Brironix.ERPAnalyser.Probe
             {
                 reportServerURL = Settings.Current.CurrentEnvironment.SSRLBaseUrl;
             }
-            DoReportAnalysis(reportAnalysis, obj, reportServerURL);
-            ProcessExternalReports(reportAnalysis, obj, reportServerURL);
-            AddReportDataDefChanges(reportAnalysis, obj);
+            DoReportAnalysis(reportAnalysis, reportData, reportServerURL);
+            ProcessExternalReports(reportAnalysis, reportData, reportServerURL);
+            AddReportDataDefChanges(reportAnalysis, reportData);
         }
 
         #endregion Protected Methods
 
         #region Private Methods
 
-        private void AddReportDataDefChanges(ReportAnalysis reportAnalysis, ReportData obj)
+        private void AddReportDataDefChanges(ReportAnalysis reportAnalysis, ReportData reportData)
         {
-            reportAnalysis.Custom.ReportDataDefs.AddRange(obj.RptDataDef.Select(rd => new ReportDataDef()
+            reportAnalysis.Custom.ReportDataDefs.AddRange(reportData.RptDataDef.Select(rd => new ReportDataDef()
             {
                 RptDefID = rd.RptDefID,
                 DuplicateBaseRptDefID = rd.DuplicateOfBase,                
                 Description = rd.RptDescription,
-                Changes = obj.RptDefChange.Where(c => c.LeftRptDefID.Equals(rd.RptDefID)).Select(c => new ReportDataDefChange()
+                Changes = reportData.RptDefChange.Where(c => c.LeftRptDefID.Equals(rd.RptDefID)).Select(c => new ReportDataDefChange()
                 {
                     TableName = c.TableName,
                     ChangeType = c.ChangeType.Equals("A") ? ReportDataDefChangeType.Add : (c.ChangeType.Equals("D") ? ReportDataDefChangeType.Delete : ReportDataDefChangeType.Update),
@@ -102,9 +102,9 @@ namespace Brironix.ERPAnalyser.Probe
             return keys;
         }
 
-        private void ProcessExternalReports(ReportAnalysis reportAnalysis, ReportData obj, string reportServerURL)
+        private void ProcessExternalReports(ReportAnalysis reportAnalysis, ReportData reportData, string reportServerURL)
         {
-            var reports = obj.MenuLinkReport.Where(m => m.Arguments.Length > 0)
+            var reports = reportData.MenuLinkReport.Where(m => m.Arguments.Length > 0)
                 .Select(m => new { MenuDesc = m.MenuDesc, ReportPath = Utils.GetMenuArgumentValue(m.Arguments, "r"), MenuID = m.MenuID, ReportType = m.ReportType }).GroupBy(g => g.ReportPath).Select(g => g.FirstOrDefault()).Select(m => new ExternalReport()
                 {
                     Id = m.MenuID,
@@ -155,10 +155,10 @@ namespace Brironix.ERPAnalyser.Probe
                     }                        
                     else
                     {
-                        string backupFolder = reportFileName;
+                        string sourceReportFile = reportFileName;
                         if (!Path.IsPathRooted(reportFileName))
                         {
-                            backupFolder = Path.Combine(_clientServerPath, backupFolder);
+                            sourceReportFile = Path.Combine(_clientServerPath, sourceReportFile);
                         }
                         else
                         {
@@ -166,7 +166,7 @@ namespace Brironix.ERPAnalyser.Probe
                             reportFileName = Path.Combine(Path.GetDirectoryName(reportFileName), Path.GetFileName(reportFileName));
                         }
 
-                        if (!File.Exists(backupFolder))
+                        if (!File.Exists(sourceReportFile))
                             return null;
                         this.Logger.DebugLogInformation(string.Format("reportFileName :{0}", reportFileName));
 
@@ -179,9 +179,9 @@ namespace Brironix.ERPAnalyser.Probe
                         var newPathDirectory = Path.GetDirectoryName(newPath);
                         this.Logger.DebugLogInformation(string.Format("newPath :{0}", newPath));
                         this.Logger.DebugLogInformation(string.Format("newPathDirectory :{0}", newPathDirectory));
-                        if (!File.Exists(backupFolder))
+                        if (!File.Exists(sourceReportFile))
                         {
-                            base.LogWarning(string.Format("Crystal Report {0} does not exist.", backupFolder));
+                            base.LogWarning(string.Format("Crystal Report {0} does not exist.", sourceReportFile));
                             return null;
                         }
                         if (!Directory.Exists(newPathDirectory))
@@ -189,9 +189,9 @@ namespace Brironix.ERPAnalyser.Probe
                             Directory.CreateDirectory(newPathDirectory);
                         }
 
-                        File.Copy(backupFolder, newPath, true);
+                        File.Copy(sourceReportFile, newPath, true);
 
-                        this.Logger.DebugLogInformation(string.Format("File Copied to :{0}", backupFolder));
+                        this.Logger.DebugLogInformation(string.Format("File Copied to :{0}", sourceReportFile));
 
                         ReportFileAsset reportFileAsset = ReportFileAsset.CreateFileAsset(newPath, CloudFolderCategoryType.Brironix, "");
                         this.Logger.DebugLogInformation(string.Format("reportFileAsset :{0}", JsonConvert.SerializeObject(reportFileAsset, Formatting.Indented)));
@@ -223,7 +223,7 @@ namespace Brironix.ERPAnalyser.Probe
                             catch (Exception ex)
                             {
 
-                                base.LogWarning(string.Format("Could not Analyse Crystal Report {0}, error: {1}", backupFolder, ex.Message), ex);
+                                base.LogWarning(string.Format("Could not Analyse Crystal Report {0}, error: {1}", sourceReportFile, ex.Message), ex);
                             }
                         }
                         fileAssets.Add(reportFileAsset);
@@ -239,15 +239,15 @@ namespace Brironix.ERPAnalyser.Probe
             return fileAssets.ToArray();
         }
 
-        private void DoSSRSAnalysis(ReportAnalysis reportAnalysis, ReportData obj, string reportServerURL)
+        private void DoSSRSAnalysis(ReportAnalysis reportAnalysis, ReportData reportData, string reportServerURL)
         {
-            foreach (var reportFileName in obj.ReportStyle.Where(rs => rs.RptTypeID.Equals("SSRS") && rs.SystemFlag == false).Select(rs => rs.PrintProgram))
+            foreach (var reportFileName in reportData.ReportStyle.Where(rs => rs.RptTypeID.Equals("SSRS") && rs.SystemFlag == false).Select(rs => rs.PrintProgram))
             {
                 SSRSReportDownloader.DownloadReport(reportServerURL, reportFileName, Settings.Current.BackupDataDirectory);
             }
         }
 
-        private void DoReportAnalysis(ReportAnalysis reportAnalysis, ReportData obj, string reportServerURL)
+        private void DoReportAnalysis(ReportAnalysis reportAnalysis, ReportData reportData, string reportServerURL)
         {
             ReportFileCache replacementCache;
 
@@ -265,7 +265,7 @@ namespace Brironix.ERPAnalyser.Probe
             _clientServerPath = Path.GetDirectoryName(baseReportDirectory);
 
             var sourceCache = new ReportFileCache(baseReportDirectory);
-            var srces = sourceCache.Compare(replacementCache);
+            var reportDifferences = sourceCache.Compare(replacementCache);
 
             var reportFiles = new List<string>();
 
@@ -277,7 +277,7 @@ namespace Brironix.ERPAnalyser.Probe
             }
 
             // changed reports
-            reportFiles.AddRange(srces.Where(r => r.Difference == ReportDifference.DifferenceType.Modified || r.Difference == ReportDifference.DifferenceType.Version).Select(r => Path.Combine(baseReportDirectory, r.FileName)));
+            reportFiles.AddRange(reportDifferences.Where(r => r.Difference == ReportDifference.DifferenceType.Modified || r.Difference == ReportDifference.DifferenceType.Version).Select(r => Path.Combine(baseReportDirectory, r.FileName)));
 
             this.Logger.DebugLogInformation(string.Format("reportFiles : {0}", JsonConvert.SerializeObject(reportFiles, Formatting.Indented)));
 
@@ -290,7 +290,7 @@ namespace Brironix.ERPAnalyser.Probe
                 relativeReportPath = relativeReportPath.Contains('.') ? relativeReportPath.Split('.')[0] : relativeReportPath;
                 this.Logger.DebugLogInformation(string.Format("relativeReportPath : {0}", relativeReportPath));
 
-                var currReportStyle = obj.ReportStyle.Where(rs => (rs.RptTypeID.Equals("Crystal", StringComparison.InvariantCultureIgnoreCase) ||
+                var currReportStyle = reportData.ReportStyle.Where(rs => (rs.RptTypeID.Equals("Crystal", StringComparison.InvariantCultureIgnoreCase) ||
                     rs.RptTypeID.Equals("Base", StringComparison.InvariantCultureIgnoreCase) || rs.RptTypeID.Equals("SSRS", StringComparison.InvariantCultureIgnoreCase)) && rs.PrintProgram.Replace("/", @"\").IndexOf(relativeReportPath, StringComparison.InvariantCultureIgnoreCase) > -1);
 
                 this.Logger.DebugLogInformation(string.Format("currReportStyle :{0}", JsonConvert.SerializeObject(currReportStyle, Formatting.Indented)));

@@ -107,9 +107,9 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
             
             //Get RptDataDef
             var rptDataLst = Db.GetTable<RptDataDefInternal>().ToList();
-            foreach (var y in rptDataLst.Where(x => x.DuplicateOf != ""))
+            foreach (var dataDef in rptDataLst.Where(x => x.DuplicateOf != ""))
             {
-                y.DuplicateOfBase = GetBaseRptDefID(y.DuplicateOf,y.RptDefID, rptDataLst);
+                dataDef.DuplicateOfBase = GetBaseRptDefID(dataDef.DuplicateOf,dataDef.RptDefID, rptDataLst);
             }
             data.RptDataDef = rptDataLst.Select(def => new RptDataDef()
             {
@@ -125,13 +125,13 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
             }).ToList();
 
             //Key Values to do comparision
-            IQueryable<zKey> key = Db.GetTable<zKey>().Where(z => z.IsPrimaryKey && rptTablesLst.Contains(z.DataTableID));         
-            IQueryable<zKeyField> keyField = Db.GetTable<zKeyField>().Where(z => z.FieldName != "RptDefID");
+            IQueryable<zKey> primaryKeys = Db.GetTable<zKey>().Where(z => z.IsPrimaryKey && rptTablesLst.Contains(z.DataTableID));         
+            IQueryable<zKeyField> keyFields = Db.GetTable<zKeyField>().Where(z => z.FieldName != "RptDefID");
 
            //Query to get all the keys
-            foreach (zKey m in key)
+            foreach (zKey primaryKey in primaryKeys)
             {
-                 var keyData = keyField.Where(x => x.KeyID == m.KeyID && x.DataTableID == m.DataTableID);
+                 var keyData = keyFields.Where(x => x.KeyID == primaryKey.KeyID && x.DataTableID == primaryKey.DataTableID);
                  if (keyData != null)
                  {
                      foreach (var value in keyData)
