@@ -19,7 +19,7 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
         static readonly string[] ignoredColumnList = new string[] { "SysRowID", "SysRevID", "BitFlag", "RptDefID" };
         /// <summary>
         /// 
-        /// This step compares the rows of a report definition table with those of the definition it duplicates, to sort out what was changed or added
+        /// Compares the rows of a report definition table with those of the definition it duplicates, to sort out what was changed or added
         /// 
         /// </summary>
         /// <param name="tbl">table of values</param>
@@ -42,7 +42,7 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
 
                 var conditions = new List<Predicate<DataRow>>();
 
-                conditions.Add(new Predicate<DataRow>(x => (x.ItemArray[colDict["RptDefID"]].ToString() == (reverse ? rptDefId : duplicateOf))));
+                conditions.Add(x => (x.ItemArray[colDict["RptDefID"]].ToString() == (reverse ? rptDefId : duplicateOf)));
 
 
 
@@ -53,11 +53,11 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
 
                     keyNames += keyNames != "" ? "~" + zfld : zfld;
                     keyValues += keyValues != "" ? "~" + originalRec.ItemArray[colDict[zfld]] : originalRec.ItemArray[colDict[zfld]];
-                    conditions.Add(new Predicate<DataRow>(x => x.ItemArray[colDict[zfld]].ToString() == originalRec.ItemArray[colDict[zfld]].ToString()));
+                    conditions.Add(x => x.ItemArray[colDict[zfld]].ToString() == originalRec.ItemArray[colDict[zfld]].ToString());
 
                 }
 
-                var by = rows.Where(x => conditions.All(condition => condition(x))); // use the list of conditions here.
+                var matchingRecs = rows.Where(x => conditions.All(condition => condition(x))); // use the list of conditions here.
 
                 var ignoreColumnPosns = new List<int>();
 
@@ -70,10 +70,10 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
                 }
 
                 
-                if (by != null && by.Any() && !reverse)
+                if (matchingRecs != null && matchingRecs.Any() && !reverse)
                 {
 
-                    foreach (var duplicateRec in by)
+                    foreach (var duplicateRec in matchingRecs)
                     {
                         for (int i = 0; i < originalRec.ItemArray.Length; i++)
                         {
@@ -102,7 +102,7 @@ namespace Brironix.ERPAnalyser.Probe.Scripts
 
 
                 }
-                else if (!by.Any()) // No matching key found, in the other definition.
+                else if (!matchingRecs.Any()) // No matching key found, in the other definition.
                 {
                     var change = new RptDefChange
                                         {
